@@ -20,7 +20,7 @@ using System.Xml.XPath;
 using System.IO;
 using W3C.Soap;
 
-namespace NormeNo.RenmeLin.Proxy
+namespace NormeNo.RenmeLin
 {
     /// <summary>
     /// RenmeLin State

@@ -14,14 +14,14 @@ using Microsoft.Dss.Core;
 using Microsoft.Robotics.Services.WebCam.Proxy;
 
 // This is the user name space.
-namespace NormeNo.MultipleInstanceSimulation.Proxy
+namespace NormeNo.MultipleInstanceSimulation
 {
     #region contract
     /// <summary>
     /// MultipleInstanceSimulation Contract class
     /// </summary>
-	[DataContract(Namespace = "http://www.contoso.example/2009/03/multipleinstancesimulation.html")]
-    [System.Xml.Serialization.XmlRootAttribute(Namespace = "http://www.contoso.example/2009/03/multipleinstancesimulation.html", ElementName="MultipleInstanceSimulationState")]
+	[DataContract(Namespace = "http://www.normeno.com/2009/03/multipleinstancesimulation.html")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace = "http://www.normeno.com/2009/03/multipleinstancesimulation.html", ElementName="MultipleInstanceSimulationState")]
     public class MultipleInstanceSimulationState : IDssSerializable, ICloneable
     {
         public MultipleInstanceSimulationState() { }
@@ -62,7 +62,7 @@ namespace NormeNo.MultipleInstanceSimulation.Proxy
         /// <summary>
         /// Published Service Namespace
         /// </summary>
-        public const string Identifier = "http://www.contoso.example/2009/03/multipleinstancesimulation.html";
+        public const string Identifier = "http://www.normeno.com/2009/03/multipleinstancesimulation.html";
 
         public static DsspResponsePort<CreateResponse> CreateService(ConstructorPort constructorServicePort, string service,
                                                                      params PartnerType[] partners)

@@ -23,6 +23,7 @@ using NormeNo.Proxy;
 using W3C.Soap;
 using submgr = Microsoft.Dss.Services.SubscriptionManager;
 using WebCam = Microsoft.Robotics.Services.Simulation.Sensors.SimulatedWebcam;
+using UpdateFrame = Microsoft.Robotics.Services.WebCam.UpdateFrame;
 
 namespace NormeNo.MultipleInstanceSimulation
 {
@@ -82,6 +83,7 @@ namespace NormeNo.MultipleInstanceSimulation
             // Subscribe to the simulation engine
             _notificationTarget = new SimulationEnginePort();
             SimulationEngine.GlobalInstancePort.Subscribe(base.ServiceInfo.PartnerList, _notificationTarget);
+            Activate(Arbiter.Receive(true, _notificationTarget, DeleteEntityNotificationHandler));
 
             SetCaptureRequest req = new SetCaptureRequest();
             req.captureImage = false;
