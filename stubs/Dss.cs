@@ -199,7 +199,18 @@ namespace Microsoft.Dss.ServiceModel.Dssp
 
 namespace Microsoft.Dss.Services.Constructor
 {
-    public class ConstructorPort : Port<Create> { }
+    public class ConstructorPort : Port<Create>
+    {
+        /// <summary>Posts a Create of the contract with these partners; the answer arrives on the port returned.</summary>
+        internal DsspResponsePort<CreateResponse> Create(string contract, PartnerType[] partners)
+        {
+            DsspResponsePort<CreateResponse> response = new DsspResponsePort<CreateResponse>();
+            ServiceInfoType info = new ServiceInfoType(contract, null);
+            info.PartnerList.AddRange(partners);
+            Post(new Create(info, response));
+            return response;
+        }
+    }
 
     public class Create : DsspOperation<ServiceInfoType, DsspResponsePort<CreateResponse>>
     {

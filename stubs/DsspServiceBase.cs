@@ -167,11 +167,7 @@ namespace Microsoft.Dss.ServiceModel.DsspServiceBase
 
         protected DsspResponsePort<CreateResponse> CreateService(string contract, params PartnerType[] partners)
         {
-            DsspResponsePort<CreateResponse> response = new DsspResponsePort<CreateResponse>();
-            ServiceInfoType info = new ServiceInfoType(contract, null);
-            info.PartnerList.AddRange(partners);
-            ConstructorPort.Post(new Create(info, response));
-            return response;
+            return ConstructorPort.Create(contract, partners);
         }
     }
 }

@@ -257,11 +257,7 @@ namespace Microsoft.Robotics.Services.Simulation.Sensors.SimulatedWebcam.Proxy
 
         public static DsspResponsePort<CreateResponse> CreateService(ConstructorPort constructorPort, params PartnerType[] partners)
         {
-            DsspResponsePort<CreateResponse> response = new DsspResponsePort<CreateResponse>();
-            ServiceInfoType info = new ServiceInfoType(Identifier, null);
-            info.PartnerList.AddRange(partners);
-            constructorPort.Post(new Create(info, response));
-            return response;
+            return constructorPort.Create(Identifier, partners);
         }
     }
 }
