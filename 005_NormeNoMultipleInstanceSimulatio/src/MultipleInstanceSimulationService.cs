@@ -303,8 +303,9 @@ namespace NormeNo.MultipleInstanceSimulation
                             _realmPort1.SetFrame(request);
                             SpawnIterator(GetVariable1);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            update.ResponsePort.Post(Fault.FromException(ex));
                         }
                         finally
                         {
@@ -312,6 +313,7 @@ namespace NormeNo.MultipleInstanceSimulation
                             {
                                 b.UnlockBits(bitmapData);
                             }
+                            b.Dispose();
                         }
                     }
                 });
@@ -354,8 +356,9 @@ namespace NormeNo.MultipleInstanceSimulation
                             _realmPort2.SetFrame(request);
                             SpawnIterator(GetVariable2);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            update.ResponsePort.Post(Fault.FromException(ex));
                         }
                         finally
                         {
@@ -363,6 +366,7 @@ namespace NormeNo.MultipleInstanceSimulation
                             {
                                 b.UnlockBits(bitmapData);
                             }
+                            b.Dispose();
                         }
                     }
                 });
