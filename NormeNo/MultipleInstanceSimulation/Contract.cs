@@ -16,9 +16,9 @@ using Microsoft.Robotics.Services.WebCam.Proxy;
 // This is the user name space.
 namespace NormeNo.MultipleInstanceSimulation
 {
-    #region contract
+    #region state
     /// <summary>
-    /// MultipleInstanceSimulation Contract class
+    /// MultipleInstanceSimulation state
     /// </summary>
 	[DataContract(Namespace = "http://www.normeno.com/2009/03/multipleinstancesimulation.html")]
     [System.Xml.Serialization.XmlRootAttribute(Namespace = "http://www.normeno.com/2009/03/multipleinstancesimulation.html", ElementName="MultipleInstanceSimulationState")]
@@ -35,7 +35,7 @@ namespace NormeNo.MultipleInstanceSimulation
         {
             MultipleInstanceSimulationState target = new MultipleInstanceSimulationState();
             this.CopyTo(target);
-            return (object)target;
+            return target;
         }
         
         public virtual void Serialize(System.IO.BinaryWriter writer)
@@ -44,7 +44,7 @@ namespace NormeNo.MultipleInstanceSimulation
 
         public virtual object Deserialize(System.IO.BinaryReader reader)
         {
-            return (object)this;
+            return this;
         }
     }
     #endregion

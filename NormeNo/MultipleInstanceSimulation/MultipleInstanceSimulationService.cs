@@ -27,7 +27,7 @@ using UpdateFrame = Microsoft.Robotics.Services.WebCam.UpdateFrame;
 
 namespace NormeNo.MultipleInstanceSimulation
 {
-    [Contract("http://www.normeno.com/2009/03/multipleinstancesimulation.html")]
+    [Contract(Contract.Identifier)]
     [DisplayName("MultipleInstanceSimulation")]
     [Description("The MultipleInstanceSimulation Service")]
     public class MultipleInstanceSimulationService : DsspServiceBase
@@ -235,11 +235,11 @@ namespace NormeNo.MultipleInstanceSimulation
 
         LegoNXTTribot CreateLegoNxtMotorBase(ref Vector3 position, int id)
         {
-            LegoNXTTribot leftMotorBase = new LegoNXTTribot(position);
-            leftMotorBase.State.Assets.Mesh = "LegoNXTTribot.bos";
-            leftMotorBase.State.Name = "LegoNXTMotorBase_"+id;
-            CreateService("http://schemas.microsoft.com/robotics/simulation/services/2006/05/simulateddifferentialdrive.html", Partners.CreateEntityPartner("http://localhost/" + leftMotorBase.State.Name));
-            return leftMotorBase;
+            LegoNXTTribot motorBase = new LegoNXTTribot(position);
+            motorBase.State.Assets.Mesh = "LegoNXTTribot.bos";
+            motorBase.State.Name = "LegoNXTMotorBase_"+id;
+            CreateService("http://schemas.microsoft.com/robotics/simulation/services/2006/05/simulateddifferentialdrive.html", Partners.CreateEntityPartner("http://localhost/" + motorBase.State.Name));
+            return motorBase;
         }
         #endregion
 
@@ -395,8 +395,8 @@ namespace NormeNo.MultipleInstanceSimulation
                 {
                     if (res._values[0] != null && res._values[1] != null)
                     {
-                        var left = (float)(Convert.ToInt32(res._values[0]) - 128.0f) / 128.0f;
-                        var right = (float)(Convert.ToInt32(res._values[1]) - 128.0f) / 128.0f;
+                        var left = (Convert.ToInt32(res._values[0]) - 128.0f) / 128.0f;
+                        var right = (Convert.ToInt32(res._values[1]) - 128.0f) / 128.0f;
 
                         robotBaseEntity1.SetMotorTorque(left, right);
                     }
@@ -428,8 +428,8 @@ namespace NormeNo.MultipleInstanceSimulation
                 {
                     if (res._values[0] != null && res._values[1] != null)
                     {
-                        var left = (float)(Convert.ToInt32(res._values[0]) - 128.0f) / 128.0f;
-                        var right = (float)(Convert.ToInt32(res._values[1]) - 128.0f) / 128.0f;
+                        var left = (Convert.ToInt32(res._values[0]) - 128.0f) / 128.0f;
+                        var right = (Convert.ToInt32(res._values[1]) - 128.0f) / 128.0f;
 
                         robotBaseEntity2.SetMotorTorque(left, right);
                     }

@@ -143,7 +143,7 @@ namespace NormeNo.RenmeLin
         public CombinedOperationsPort()
         {
 			DssOperationsPortMetadata[] combineOperations = new DssOperationsPortMetadata[] {
-				new DssOperationsPortMetadata(this.WebCamOperations, "http://www.normeno.com/2008/12/renmelin.html", "WebCamOperations", "")
+				new DssOperationsPortMetadata(this.WebCamOperations, Contract.Identifier, "WebCamOperations", "")
 			};
 			// Binds the port to the contract namespace under the name WebCamOperations.
 			this.Initialize(combineOperations);

@@ -1,4 +1,4 @@
-// Defines the proxy transforms for the NormeNo Simulation service
+// Defines the proxy transforms for the RenmeLin service
 // Transforms: Form partner state <--> public service data.
 // We are using cached instances for now
 using Microsoft.Dss.Core.Attributes;
